@@ -1,21 +1,19 @@
+using System;
 using System.IO;
 using Xunit;
 
 namespace CalibrationApp.Tests
 {
-    public class IniFileTests
+    public class IniFileTests : IDisposable
     {
-        private static string NewFolder()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(folder);
-            return folder;
-        }
+        private readonly string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+
+        public void Dispose() => Directory.Delete(folder, true);
 
         [Fact]
         public void WrittenValueIsReadBackBesideAnotherSection()
         {
-            string path = Path.Combine(NewFolder(), "Calibration.ini");
+            string path = Path.Combine(folder, "Calibration.ini");
             File.WriteAllText(path, "[Other]\r\nName=Kept\r\n");
             var ini = new IniFile(path);
 
@@ -28,7 +26,6 @@ namespace CalibrationApp.Tests
         [Fact]
         public void MissingKeyOrFileReadsAsEmpty()
         {
-            string folder = NewFolder();
             string path = Path.Combine(folder, "Calibration.ini");
             File.WriteAllText(path, "[Settings]\r\nOther=1\r\n");
 
