@@ -53,7 +53,7 @@ namespace CalibrationApp
                 nCount = 0;
                 Int32 i;
                 // Up to five open attempts, 200 ms apart. A nonzero ADF_Open result counts as
-                // opened. After the fifth failure the method returns 0.
+                // opened. After the fifth failure the method returns 8 (not ready).
                 for (i = 0; i < 5; i++)                 // Retry count
                 {
                     if (ADF_Open() != 0)
@@ -62,7 +62,7 @@ namespace CalibrationApp
                     nCount = nCount + 1;
                     System.Threading.Thread.Sleep(200);
                     if (nCount == 5)
-                        return 0;
+                        return 8;
                 }
 
                 stParam.nScanSource = 5;
@@ -98,8 +98,8 @@ namespace CalibrationApp
             }
             catch (Exception Ex)
             {
-                // Any exception also yields 0.
-                return 0;
+                // Any exception, a missing driver for one, also yields 8 (not ready).
+                return 8;
             }
         }
     }

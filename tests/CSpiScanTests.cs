@@ -37,5 +37,14 @@ namespace CalibrationApp.Tests
 
             Assert.Equal(3, new CSpiScan().StartCalibration());
         }
+
+        [Fact]
+        public void AbsentDeviceIsTriedFiveTimesAndReportedNotReady()
+        {
+            ADFStub_SetDevice(0, 0);
+
+            Assert.Equal(8, new CSpiScan().StartCalibration());
+            Assert.Equal(5, ADFStub_OpenCount());
+        }
     }
 }
