@@ -11,7 +11,7 @@
 #include <strings.h>
 
 /* Reads the whole file into a NUL-terminated buffer; NULL when it cannot be read. */
-static char *read_file(const char *fileName, size_t *length)
+static char *read_file(const char *fileName)
 {
     FILE *file = fopen(fileName, "rb");
     if (file == NULL)
@@ -20,8 +20,7 @@ static char *read_file(const char *fileName, size_t *length)
     long size = ftell(file);
     fseek(file, 0, SEEK_SET);
     char *text = malloc(size + 1);
-    *length = fread(text, 1, size, file);
-    text[*length] = '\0';
+    text[fread(text, 1, size, file)] = '\0';
     fclose(file);
     return text;
 }
@@ -59,12 +58,12 @@ static void walk(const char *text, const char *section, const char *key,
             lineEnd = line + strlen(line);
         const char *start = line, *end = lineEnd;
         trim(&start, &end);
-        int isSection = start < end && *start == '[' && memchr(start, ']', end - start) != NULL;
+        const char *nameEnd = start < end && *start == '[' ? memchr(start, ']', end - start) : NULL;
+        int isSection = nameEnd != NULL;
         int isKey = 0;
         const char *value = NULL;
         if (isSection)
         {
-            const char *nameEnd = memchr(start, ']', end - start);
             const char *nameStart = start + 1;
             trim(&nameStart, &nameEnd);
             inSection = same_name(nameStart, nameEnd, section);
@@ -110,8 +109,7 @@ int GetPrivateProfileString(const char *section, const char *key, const char *de
 {
     if (size <= 0)
         return 0;
-    size_t length;
-    char *text = read_file(fileName, &length);
+    char *text = read_file(fileName);
     struct found found = { defaultValue, defaultValue + strlen(defaultValue) };
     if (text != NULL)
         walk(text, section, key, find_value, &found);
@@ -165,8 +163,7 @@ static int copy_line(const char *line, const char *lineEnd, int isSection, int i
 long WritePrivateProfileString(const char *section, const char *key, const char *value,
                                const char *fileName)
 {
-    size_t length;
-    char *text = read_file(fileName, &length);
+    char *text = read_file(fileName);
     FILE *file = fopen(fileName, "wb");
     if (file == NULL)
     {
