@@ -207,10 +207,10 @@ namespace CalibrationApp
             }
 
 
-            if (nResult == 0)
+            // The copy runs on the worker thread and finishes before the UI update is queued. A
+            // failed copy has shown its error and returns to the start screen.
+            if (nResult == 0 && CopyKDataforPanelScan())
             {
-                // The copy runs on the worker thread and finishes before the UI update is queued.
-                CopyKDataforPanelScan();
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     BtnCalibrate.Visibility = System.Windows.Visibility.Hidden;          // 校准
@@ -344,8 +344,9 @@ namespace CalibrationApp
         /// <summary>
         /// For each model file, writes a copy whose name drops the fifth character, so "D20AB.dat"
         /// becomes "D20A.dat". Then grants the local service account full control of both files.
+        /// Returns false, after showing the error, when a step fails.
         /// </summary>
-        private void CopyKDataforPanelScan()
+        private bool CopyKDataforPanelScan()
         {
             try
             {
@@ -367,8 +368,8 @@ namespace CalibrationApp
                     modelName = f.Name.Substring(0, 3);          // 打印机型号
                     if (modelName == g_strModel)
                     {
-                        // A name shorter than five characters throws here, and the empty catch
-                        // below then skips all remaining files.
+                        // A name shorter than five characters throws here, and the catch below
+                        // then skips all remaining files.
                         strFileLiveName = f.Name.Remove(4, 1);
 
                         strFileDirPath = strWindir + strFileLiveName;
@@ -392,8 +393,13 @@ namespace CalibrationApp
                     }
 
                 }
+                return true;
             }
-            catch (Exception ex) { }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.ToString());
+                return false;
+            }
         }
 
         // 나가기 버튼
