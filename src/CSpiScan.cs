@@ -72,11 +72,11 @@ namespace CalibrationApp
                 Int32 height = 1169;
                 stParam.nScanArea_x1 = 0;
                 stParam.nScanArea_y1 = 0;
-                // The DPI factor uses integer division (200 / 100 = 2). Width: 850 * 2 = 1700, / 8
-                // = 212.5, truncated to 212, * 8 = 1696, so x2 is always a multiple of 8.
-                stParam.nScanArea_x2 = (int)((double)width * (stParam.nScanDPI / 100) / 8) * 8;
+                // Integer division throughout: the DPI factor is 200 / 100 = 2. Width: 850 * 2 =
+                // 1700, / 8 = 212, * 8 = 1696, so x2 is always a multiple of 8.
+                stParam.nScanArea_x2 = width * (stParam.nScanDPI / 100) / 8 * 8;
                 // Height: 1169 * 2 = 2338.
-                stParam.nScanArea_y2 = (int)((double)height * (stParam.nScanDPI / 100));
+                stParam.nScanArea_y2 = height * (stParam.nScanDPI / 100);
                 stParam.nBrightness = 0;
                 stParam.nContrast = 0;
                 stParam.bAutoBrightnessContrast = false;

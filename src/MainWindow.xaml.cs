@@ -50,7 +50,7 @@ namespace CalibrationApp
 
             bCalibrationDone = true;       //Window 닫기 X누를시 False -> 닫기 취소. True -> 프로그램 바로 닫기
 
-            IniFile readConfigFile = new IniFile(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory.ToString(), "Calibration.ini"));
+            IniFile readConfigFile = new IniFile(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Calibration.ini"));
             string strModel = readConfigFile.IniReadValue("Settings", "UISubTitle");
             // An empty value, from a missing file or key, falls back to "D20".
             if (strModel == string.Empty)
