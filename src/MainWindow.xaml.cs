@@ -245,7 +245,6 @@ namespace CalibrationApp
                 DirectoryInfo DIR = new System.IO.DirectoryInfo(strWindir);
 
                 string modelName = string.Empty;
-                string strFileOrgName = string.Empty;
 
                 string[] extensions = new[] { ".ini", ".dat" };
                 FileInfo[] Files = DIR.EnumerateFiles()
