@@ -38,7 +38,7 @@ namespace CalibrationApp
         [DllImport("ADFspi.dll", CharSet = CharSet.Auto)]
         public static extern int ADF_Close();
         [DllImport("ADFspi.dll", CharSet = CharSet.Unicode)]
-        public static extern int ADF_SetParameters(string strSaveParh, string strSaveFilename, ADF_SETPARAMETERS param);
+        public static extern int ADF_SetParameters(string strSavePath, string strSaveFilename, ADF_SETPARAMETERS param);
         [DllImport("ADFspi.dll", CharSet = CharSet.Auto)]
         public static extern int MnShadingScan();
 

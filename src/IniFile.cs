@@ -39,10 +39,10 @@ namespace CalibrationApp
             // exists, the file stays absent until the first write creates it.
             if (!File.Exists(path))    //파일이 없으면 신규
             {
-                var diretoryPath = Path.GetDirectoryName(path);
-                if (!Directory.Exists(diretoryPath))
+                var directoryPath = Path.GetDirectoryName(path);
+                if (!Directory.Exists(directoryPath))
                 {
-                    Directory.CreateDirectory(diretoryPath);
+                    Directory.CreateDirectory(directoryPath);
                     File.Create(path).Dispose();
                 }
             }
