@@ -69,7 +69,7 @@ namespace CalibrationApp
             {
                 // This throws when the process is not an administrator, so nothing is deleted and
                 // no scan starts. The catch below shows the message.
-                ChangeWinTempPermission();
+                CheckAdministrator();
                 // Stale model files must be gone before the scan, because the copy step uses
                 // File.Copy without overwrite and would fail on a leftover target.
                 if (!CleanCalibrationData())
@@ -278,10 +278,10 @@ namespace CalibrationApp
         }
 
         /// <summary>
-        /// This only checks for the administrator role and changes no permission. Under UAC, a
-        /// non-elevated process fails the check.
+        /// Throws when the process is not in the administrator role. Under UAC, a non-elevated
+        /// process fails the check.
         /// </summary>
-        public void ChangeWinTempPermission()
+        public void CheckAdministrator()
         {
             try
             {
